@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.InteropServices;
+#pragma warning disable 1591
+namespace Vector.MOST
+{
+    public partial class MostFCatDatabaseNET : IFCatManager
+    {
+        public virtual event EventHandler FCatDatabaseChanging;
+        protected virtual void raise_FCatDatabaseChanging(object value0, EventArgs value1) { if (FCatDatabaseChanging != null) { FCatDatabaseChanging(value0, value1); } }
+        public virtual event EventHandler FCatDatabaseChanged;
+        protected virtual void raise_FCatDatabaseChanged(object value0, EventArgs value1) { if (FCatDatabaseChanged != null) { FCatDatabaseChanged(value0, value1); } }
+        public MostFCatDatabaseNET()
+        {
+            mMngr = GetManagerHandle();
+            Init();
+        }
+
+        public virtual IList<IFCatNode> FCatList
+        {
+            get
+            {
+                return mFCatList;
+            }
+        }
+        /// <summary>
+        /// An empty cache returns null at once; an unknown ID also yields null.
+        /// </summary>
+        public virtual IFCatNode GetFBlockNode(uint fblockID)
+        {
+            if (mFBlockCache.Count == 0)
+                return null;
+            IFCatNode node;
+            if (mFBlockCache.TryGetValue(fblockID, out node))
+                return node;
+            return null;
+        }
+        public virtual IFCatNode GetInstanceNode(uint fblockID, uint instID)
+        {
+            IFCatNode rtn;
+            IFCatNode result = null;
+
+            rtn = GetFBlockNode(fblockID);
+
+            if (rtn == null)
+                return null;
+
+            result = null;
+            // The first instance of the block is returned whatever instID is given.
+            if (FCatResult.Ok != rtn.GetAttrNode(FCatAttr.FBlockInstanceFirstRead, ref result))
+            {
+                return null;
+            }
+            return result;
+        }
+        public virtual IFCatNode GetFunctionNode(uint fblockID, uint instID, uint functionID)
+        {
+            IFCatNode rtn, result;
+            // Instance 0 is always asked for, so instID has no effect on the lookup.
+            rtn = GetInstanceNode(fblockID, 0);
+            if (rtn == null)
+                return null;
+            result = null;
+            if (FCatResult.Ok == rtn.GetSubNode(FCatNodeType.Function, FCatAttr.FunctionId, functionID, ref result))
+            {
+                return result;
+            }
+            return null;
+        }
+        static uint sDatabaseStampCurrent = 0;
+
+        public static uint GetDatabaseStampCurrent()
+        {
+            return sDatabaseStampCurrent;
+        }
+
+        public virtual void OnMostFCatsChanging()
+        {
+            raise_FCatDatabaseChanging(this, null);
+        }
+
+        public virtual void OnMostFCatsChanged()
+        {
+            // The stamp is raised before the list is rebuilt, so every node handed out earlier
+            // reports itself invalid.
+            ++sDatabaseStampCurrent;
+            UpdateFCatList();
+            raise_FCatDatabaseChanged(this, null);
+        }
+
+        void Init()
+        {
+            this.mFCatList = new List<IFCatNode>();
+            this.mFBlockCache = new Dictionary<uint, IFCatNode>();
+
+            UpdateFCatList();
+        }
+
+        public virtual unsafe void CloseFCat(String fcatPath, Int32 channel)
+        {
+            // Both caches are emptied before the native close, and the list is rebuilt afterwards.
+            this.mFCatList.Clear();
+            this.mFBlockCache.Clear();
+            // The ANSI copy is native memory and must be freed after the call.
+            IntPtr szFilename = Marshal.StringToHGlobalAnsi(fcatPath);
+            SByte* ptr = (SByte*)szFilename.ToPointer();
+            // The channel is cut to 16 bits, so values above 65535 wrap.
+            UInt16 xx = (UInt16)channel;
+            NativeMethods.gMXTCloseFCat(this.mMngr, ptr, xx);
+            IntPtr pointer = new System.IntPtr(ptr);
+            Marshal.FreeHGlobal(pointer);
+            UpdateFCatList();
+        }
+
+        static ulong GetManagerHandle()
+        {
+            ulong rtn = NativeMethods.gMXIFCatMngr();
+            return rtn;
+        }
+        ulong mMngr;
+        uint mDatabaseStamp;
+        IList<IFCatNode> mFCatList;
+        IDictionary<uint, IFCatNode> mFBlockCache;
+    }
+}
