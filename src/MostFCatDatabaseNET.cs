@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
@@ -14,6 +15,12 @@ namespace Vector.MOST
         public MostFCatDatabaseNET()
         {
             mMngr = GetManagerHandle();
+            Init();
+        }
+
+        public MostFCatDatabaseNET(string moduleName)
+        {
+            mMngr = NativeMethods.gMXIFCatMngrModule(moduleName);
             Init();
         }
 
@@ -111,6 +118,24 @@ namespace Vector.MOST
             IntPtr pointer = new System.IntPtr(ptr);
             Marshal.FreeHGlobal(pointer);
             UpdateFCatList();
+        }
+
+        void UpdateFCatList()
+        {
+            ulong handle;
+            mFCatList.Clear();
+            mFBlockCache.Clear();
+            while (NativeMethods.gMXTGetFCat(mMngr, mFCatList.Count, out handle) == FCatResult.Ok)
+            {
+                IFCatNode fcat = new MostFCatNodeNET(handle);
+                mFCatList.Add(fcat);
+                IEnumerator fblocks = fcat.SubNodeList;
+                while (fblocks != null && fblocks.MoveNext())
+                {
+                    IFCatNode fblock = (IFCatNode)fblocks.Current;
+                    mFBlockCache[(uint)fblock.NodeId] = fblock;
+                }
+            }
         }
 
         static ulong GetManagerHandle()

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Runtime.InteropServices;
 namespace Vector.MOST
 {
     [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling")]
@@ -268,6 +269,58 @@ namespace Vector.MOST
         {
             MostFCatNodeNET fCatNode = other as MostFCatNodeNET;
             return ((fCatNode != null) && (fCatNode.mMXTNode == this.mMXTNode));
+        }
+
+        public FCatResult GetAttrInt(FCatAttr attr, ref int value)
+        {
+            int val;
+            FCatResult rtn = NativeMethods.gMXTGetAttrInt(mMXTNode, attr, out val);
+            if (rtn == FCatResult.Ok)
+                value = val;
+            return rtn;
+        }
+
+        public FCatResult GetAttrString(FCatAttr attr, ref string value)
+        {
+            IntPtr text;
+            FCatResult rtn = NativeMethods.gMXTGetAttrString(mMXTNode, attr, out text);
+            if (rtn == FCatResult.Ok)
+                value = Marshal.PtrToStringUTF8(text);
+            return rtn;
+        }
+
+        public FCatResult GetAttrNode(FCatAttr attr, ref IFCatNode node)
+        {
+            ulong handle;
+            FCatResult rtn = NativeMethods.gMXTGetAttrNode(mMXTNode, attr, out handle);
+            if (rtn == FCatResult.Ok)
+                node = new MostFCatNodeNET(handle);
+            return rtn;
+        }
+
+        public FCatResult GetSubNode(FCatNodeType nodeType, FCatAttr attr, uint value, ref IFCatNode node)
+        {
+            ulong handle;
+            FCatResult rtn = NativeMethods.gMXTGetSubNode(mMXTNode, nodeType, attr, value, out handle);
+            if (rtn == FCatResult.Ok)
+                node = new MostFCatNodeNET(handle);
+            return rtn;
+        }
+
+        /// <summary>
+        /// Leaves subNodes untouched when the native call fails.
+        /// </summary>
+        public FCatResult GetSubNodeList(FCatNodeType nodeType, ref IList<IFCatNode> subNodes)
+        {
+            IList<IFCatNode> list = new List<IFCatNode>();
+            ulong handle;
+            FCatResult rtn;
+            while ((rtn = NativeMethods.gMXTGetSubNodeAt(mMXTNode, nodeType, list.Count, out handle)) == FCatResult.Ok)
+                list.Add(new MostFCatNodeNET(handle));
+            if (rtn != FCatResult.NoNode)
+                return rtn;
+            subNodes = list;
+            return FCatResult.Ok;
         }
 #pragma warning restore 1591
 
