@@ -108,8 +108,9 @@ namespace Vector.MOST.Tests
             Assert.Equal("Tuner", instance.NodeName);
             IFCatNode operation = Subs(Subs(instance.SubNodeList)[0].SubNodeList)[0];
             Assert.Equal(FCatResult.Ok, operation.GetSubNode(FCatNodeType.Param, FCatAttr.Id, 1, ref band));
-            Assert.Equal(new[] { "FM", "AM" }, Subs(band.EnumList).Select(n => n.NodeName));
-            Assert.Equal(FCatNodeType.EnumValue, Subs(band.EnumList)[1].NodeType);
+            List<IFCatNode> values = Subs(band.EnumList);
+            Assert.Equal(new[] { "FM", "AM" }, values.Select(n => n.NodeName));
+            Assert.Equal(FCatNodeType.EnumValue, values[1].NodeType);
         }
 
         [Fact]
@@ -119,8 +120,8 @@ namespace Vector.MOST.Tests
             IFCatNode mute = manager.GetFunctionNode(0x22, 1, 0x401), volume = manager.GetFunctionNode(0x22, 1, 0x400);
             IFCatNode operation = Subs(mute.SubNodeList)[0];
             List<IFCatNode> parameters = Subs(operation.SubNodeList);
-            IFCatNode stations = manager.GetFunctionNode(0x40, 1, 0xC01);
-            stations = Subs(Subs(Subs(stations.SubNodeList)[0].SubNodeList)[1].SubNodeList)[0];
+            IFCatNode frequency = manager.GetFunctionNode(0x40, 1, 0xC01);
+            frequency = Subs(Subs(Subs(frequency.SubNodeList)[0].SubNodeList)[1].SubNodeList)[0];
             Assert.Equal(0x401, mute.NodeId);
             Assert.True(mute.IsMethod);
             Assert.False(volume.IsMethod);
@@ -131,7 +132,7 @@ namespace Vector.MOST.Tests
             Assert.False(parameters[0].IsSignal);
             Assert.True(parameters[1].IsSignal);
             Assert.Equal("Lvl", Subs(Subs(volume.SubNodeList)[1].SubNodeList)[0].SymID);
-            Assert.True(stations.IsDescriptionParam);
+            Assert.True(frequency.IsDescriptionParam);
             Assert.False(parameters[0].IsDescriptionParam);
         }
 
