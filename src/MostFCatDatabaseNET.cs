@@ -9,9 +9,9 @@ namespace Vector.MOST
     public partial class MostFCatDatabaseNET : IFCatManager
     {
         public virtual event EventHandler FCatDatabaseChanging;
-        protected virtual void raise_FCatDatabaseChanging(object value0, EventArgs value1) { if (FCatDatabaseChanging != null) { FCatDatabaseChanging(value0, value1); } }
+        protected virtual void raise_FCatDatabaseChanging(object sender, EventArgs e) { if (FCatDatabaseChanging != null) { FCatDatabaseChanging(sender, e); } }
         public virtual event EventHandler FCatDatabaseChanged;
-        protected virtual void raise_FCatDatabaseChanged(object value0, EventArgs value1) { if (FCatDatabaseChanged != null) { FCatDatabaseChanged(value0, value1); } }
+        protected virtual void raise_FCatDatabaseChanged(object sender, EventArgs e) { if (FCatDatabaseChanged != null) { FCatDatabaseChanged(sender, e); } }
         public MostFCatDatabaseNET()
         {
             mMngr = GetManagerHandle();
@@ -45,17 +45,17 @@ namespace Vector.MOST
         }
         public virtual IFCatNode GetInstanceNode(uint fblockID, uint instID)
         {
-            IFCatNode rtn;
+            IFCatNode fblock;
             IFCatNode result = null;
 
-            rtn = GetFBlockNode(fblockID);
+            fblock = GetFBlockNode(fblockID);
 
-            if (rtn == null)
+            if (fblock == null)
                 return null;
 
             result = null;
             // The first instance of the block is returned whatever instID is given.
-            if (FCatResult.Ok != rtn.GetAttrNode(FCatAttr.FBlockInstanceFirstRead, ref result))
+            if (FCatResult.Ok != fblock.GetAttrNode(FCatAttr.FBlockInstanceFirstRead, ref result))
             {
                 return null;
             }
@@ -63,13 +63,13 @@ namespace Vector.MOST
         }
         public virtual IFCatNode GetFunctionNode(uint fblockID, uint instID, uint functionID)
         {
-            IFCatNode rtn, result;
+            IFCatNode instance, result;
             // Instance 0 is always asked for, so instID has no effect on the lookup.
-            rtn = GetInstanceNode(fblockID, 0);
-            if (rtn == null)
+            instance = GetInstanceNode(fblockID, 0);
+            if (instance == null)
                 return null;
             result = null;
-            if (FCatResult.Ok == rtn.GetSubNode(FCatNodeType.Function, FCatAttr.FunctionId, functionID, ref result))
+            if (FCatResult.Ok == instance.GetSubNode(FCatNodeType.Function, FCatAttr.FunctionId, functionID, ref result))
             {
                 return result;
             }

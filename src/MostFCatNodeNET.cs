@@ -214,10 +214,10 @@ namespace Vector.MOST
 
                 if (this.NodeType == FCatNodeType.Param)
                 {
-                    int functionType = 0;
-                    if (GetAttrInt(FCatAttr.ParamType, ref functionType) == FCatResult.Ok)
+                    int paramType = 0;
+                    if (GetAttrInt(FCatAttr.ParamType, ref paramType) == FCatResult.Ok)
                     {
-                        isSignal = (functionType == ParamTypeSignal);
+                        isSignal = (paramType == ParamTypeSignal);
                     }
                 }
                 return isSignal;
