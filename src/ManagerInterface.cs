@@ -54,10 +54,6 @@ namespace Vector.MOST
         void OnMostFCatsChanging();
         void OnMostFCatsChanged();
 
-        void CloseFCat(
-#pragma warning disable 1591
-            String fcatPath, Int32 channel
-#pragma warning restore 1591
-            );
+        void CloseFCat(String fcatPath, Int32 channel);
     };
 }

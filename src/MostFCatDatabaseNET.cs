@@ -53,7 +53,6 @@ namespace Vector.MOST
             if (fblock == null)
                 return null;
 
-            result = null;
             // The first instance of the block is returned whatever instID is given.
             if (FCatResult.Ok != fblock.GetAttrNode(FCatAttr.FBlockInstanceFirstRead, ref result))
             {
@@ -113,10 +112,8 @@ namespace Vector.MOST
             IntPtr szFilename = Marshal.StringToHGlobalAnsi(fcatPath);
             SByte* ptr = (SByte*)szFilename.ToPointer();
             // The channel is cut to 16 bits, so values above 65535 wrap.
-            UInt16 xx = (UInt16)channel;
-            NativeMethods.gMXTCloseFCat(this.mMngr, ptr, xx);
-            IntPtr pointer = new System.IntPtr(ptr);
-            Marshal.FreeHGlobal(pointer);
+            NativeMethods.gMXTCloseFCat(this.mMngr, ptr, (UInt16)channel);
+            Marshal.FreeHGlobal(szFilename);
             UpdateFCatList();
         }
 
@@ -140,8 +137,7 @@ namespace Vector.MOST
 
         static ulong GetManagerHandle()
         {
-            ulong rtn = NativeMethods.gMXIFCatMngr();
-            return rtn;
+            return NativeMethods.gMXIFCatMngr();
         }
         ulong mMngr;
         uint mDatabaseStamp;
